@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using AppServer;
-using KNmMhoprBD;
 using Xunit;
 
 namespace KNmMhoprBD.Tests
