@@ -16,7 +16,12 @@ namespace KNmMhoprBD.Tests
     public class KNmMhoprTests
     {
         private static readonly int g_puerto = PuertoLibre();
-        private static ServiceHost g_host = ServidorApp.Abrir(g_puerto, "usuario", "clave");
+        private static ServiceHost g_host = AbrirServidor();
+
+        private static ServiceHost AbrirServidor()
+        {
+            return ServidorApp.Abrir(g_puerto, "usuario", "clave");
+        }
 
         private static int PuertoLibre()
         {
@@ -27,10 +32,16 @@ namespace KNmMhoprBD.Tests
             return puerto;
         }
 
-        private static KNmMhopr Conectar()
+        private static KNmMhopr Nuevo()
         {
             KNmMhopr objKNmMhopr = new KNmMhopr();
             objKNmMhopr.Set_Appserver("localhost:" + g_puerto, "AppServer");
+            return objKNmMhopr;
+        }
+
+        private static KNmMhopr Conectar()
+        {
+            KNmMhopr objKNmMhopr = Nuevo();
             object pDataOUT;
             string pStError;
             Assert.Equal(0, objKNmMhopr.ProgramLogin(new object[] { "usuario", "clave" }, out pDataOUT, out pStError));
@@ -40,7 +51,7 @@ namespace KNmMhoprBD.Tests
         private static void ReiniciarServidor()
         {
             g_host.Abort();
-            g_host = ServidorApp.Abrir(g_puerto, "usuario", "clave");
+            g_host = AbrirServidor();
         }
 
         private static object[] Filas(KNmMhopr pObj, params object[] pDataIN)
@@ -61,8 +72,7 @@ namespace KNmMhoprBD.Tests
         [Fact]
         public void ProgramLogin_DevuelveElUsuarioOElErrorDelServidor()
         {
-            KNmMhopr objKNmMhopr = new KNmMhopr();
-            objKNmMhopr.Set_Appserver("localhost:" + g_puerto, "AppServer");
+            KNmMhopr objKNmMhopr = Nuevo();
             object pDataOUT;
             string pStError;
             Assert.Equal(1, objKNmMhopr.ProgramLogin(new object[] { "usuario", "mala" }, out pDataOUT, out pStError));
@@ -203,8 +213,7 @@ namespace KNmMhoprBD.Tests
         [Fact]
         public void FallaDelServidor_LlegaComoCOMExceptionConSuTexto()
         {
-            KNmMhopr objKNmMhopr = new KNmMhopr();
-            objKNmMhopr.Set_Appserver("localhost:" + g_puerto, "AppServer");
+            KNmMhopr objKNmMhopr = Nuevo();
             Assert.Equal("Debe iniciar sesion antes de BuscarFechaServidor", Assert.Throws<COMException>(() => objKNmMhopr.BuscarFechaServidor()).Message);
             objKNmMhopr = Conectar();
             object vParams = null;
@@ -226,7 +235,7 @@ namespace KNmMhoprBD.Tests
             }
             finally
             {
-                g_host = ServidorApp.Abrir(g_puerto, "usuario", "clave");
+                g_host = AbrirServidor();
             }
         }
 
