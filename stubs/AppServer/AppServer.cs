@@ -270,7 +270,7 @@ namespace AppServer
             {
                 try
                 {
-                    Consultar(stSQL, Array.ConvertAll(fila.ItemArray, valor => valor is DBNull ? null : valor));
+                    Consultar(stSQL, fila.ItemArray);
                 }
                 catch (FaultException exp)
                 {
