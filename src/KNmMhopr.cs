@@ -76,6 +76,10 @@ namespace KNmMhoprBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<ServiceReference.IAppServerWcf>(valueA, valueB).Channel;
         }
 
@@ -87,7 +91,8 @@ namespace KNmMhoprBD
         /// <summary>
         /// FaultException derives from CommunicationException, so its catch must stay first; moving
         /// it later would make server faults trigger a reconnect. TimeoutException is not a
-        /// CommunicationException, so it needs its own clause.
+        /// CommunicationException, so it needs its own clause. A timeout is reported with Message and
+        /// not retried, since the server may already have applied the Delta.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -122,15 +127,9 @@ namespace KNmMhoprBD
                 }
                 return vlbABC;
             }
-            catch (TimeoutException)
+            catch (TimeoutException expTime)
             {
-            InicializaServer(); 
-            vlbABC = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-            if (vlbABC == null)
-                {
-                    return DBNull.Value;
-                }
-                return vlbABC;
+                throw new COMException(expTime.GetType().FullName + Message);
             }
             catch (Exception exp)
             {
@@ -607,8 +606,9 @@ namespace KNmMhoprBD
 
         /// <summary>
         /// Same retry pattern as AS_ApplyUpdates: one reconnect, log in again and retry after a
-        /// communication or timeout error. The A and B variables keep each retry path separate. An
-        /// error from the retry propagates without COMException wrapping.
+        /// communication error; a timeout is reported with Message, since the server may already
+        /// have run the SQL. The A variables keep the retry path separate. An error from the retry
+        /// propagates without COMException wrapping.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -620,10 +620,6 @@ namespace KNmMhoprBD
             object[] vArrDataINA;
             object[] vArrDataOUTA;
             int retornoA;
-
-            object[] vArrDataINB;
-            object[] vArrDataOUTB;
-            int retornoB;
 
             try
             {
@@ -647,13 +643,9 @@ namespace KNmMhoprBD
                 return retornoA;
 
             }
-            catch (TimeoutException)
+            catch (TimeoutException expTime)
             {
-                InicializaServer();
-                vArrDataINB = (object[])pDataIN;
-                retornoB = com.EjecutarSQL(vArrDataINB, out vArrDataOUTB, out pStError);
-                pDataOUT = vArrDataOUTB;
-                return retornoB;
+                throw new COMException(expTime.GetType().FullName + "  " + Message);
 
             }
             catch (Exception exp)

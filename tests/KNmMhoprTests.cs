@@ -3,6 +3,7 @@ using System.Data;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using AppServer;
@@ -46,6 +47,16 @@ namespace KNmMhoprBD.Tests
             string pStError;
             Assert.Equal(0, objKNmMhopr.ProgramLogin(new object[] { "usuario", "clave" }, out pDataOUT, out pStError));
             return objKNmMhopr;
+        }
+
+        /// <summary>
+        /// Makes the view lenta, which keeps the server busy for seconds, and gives pObj's calls half a
+        /// second.
+        /// </summary>
+        private static void Lento(KNmMhopr pObj)
+        {
+            Filas(pObj, "CREATE VIEW IF NOT EXISTS lenta AS WITH RECURSIVE c(x) AS (SELECT 1 UNION ALL SELECT x + 1 FROM c WHERE x < 500) SELECT count(*) AS n FROM c a, c b, c d");
+            ((IContextChannel)typeof(KNmMhopr).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pObj)).OperationTimeout = TimeSpan.FromSeconds(0.5);
         }
 
         private static void ReiniciarServidor()
@@ -134,6 +145,11 @@ namespace KNmMhoprBD.Tests
             string pStError;
             Assert.Equal(1, objKNmMhopr.EjecutarSQL(new object[] { "SELEC 1" }, out pDataOUT, out pStError));
             Assert.Contains("syntax error", pStError);
+
+            // A timeout after the server ran the SQL does not run it again.
+            Lento(objKNmMhopr);
+            Assert.Throws<COMException>(() => objKNmMhopr.EjecutarSQL(new object[] { "INSERT INTO sql1 SELECT n, 'lenta' FROM lenta" }, out pDataOUT, out pStError));
+            Assert.Equal(new object[] { 2L }, (object[])Assert.Single(Filas(Conectar(), "SELECT count(*) FROM sql1")));
         }
 
         [Fact]
@@ -188,14 +204,23 @@ namespace KNmMhoprBD.Tests
             vParams = DBNull.Value;
             DataTable tabla = Leer(objKNmMhopr.AS_GetRecords("escritura", -1, out liRecsOut, 0, "", ref vParams, ref vOwner));
             Assert.Equal("dos", ((DataRow)Assert.Single(tabla.Rows))["nombre"]);
+
+            // A timeout after the server applied the rows does not send them again.
+            Lento(objKNmMhopr);
+            Filas(objKNmMhopr, "CREATE TRIGGER lenta_despues AFTER INSERT ON escritura BEGIN SELECT n FROM lenta; END");
+            Assert.Throws<COMException>(() => objKNmMhopr.AS_ApplyUpdates("escritura", flujo.ToArray(), -1, out liErrores, ref vOwner));
+            Assert.Equal(new object[] { 3L }, (object[])Assert.Single(Filas(Conectar(), "SELECT count(*) FROM escritura")));
         }
 
         [Fact]
-        public void ConexionCaida_EjecutarSQLReintentaYGenericNo()
+        public void ConexionCaida_AS_GetRecordsReintentaYGenericNo()
         {
             KNmMhopr objKNmMhopr = Conectar();
             ReiniciarServidor();
-            Assert.Equal(new object[] { 2L }, (object[])Assert.Single(Filas(objKNmMhopr, "SELECT 1+1")));
+            int liRecsOut;
+            object vParams = DBNull.Value;
+            object vOwner = null;
+            Assert.Equal(2L, Leer(objKNmMhopr.AS_GetRecords("salidas", -1, out liRecsOut, 0, "SELECT 1+1 AS n", ref vParams, ref vOwner)).Rows[0]["n"]);
             ReiniciarServidor();
             object pDataOUT;
             COMException expCom = Assert.Throws<COMException>(() => objKNmMhopr.Generic(new object[] { "a" }, out pDataOUT));
