@@ -96,18 +96,18 @@ namespace KNmMhoprBD
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            object vlbABC;
+            object vResultado;
 
             try
             {
-                vlbABC = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                vResultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result is returned as DBNull because the COM caller expects a variant
                 // value.
-                if (vlbABC == null)
+                if (vResultado == null)
                 {
                     return DBNull.Value;
                 }
-                return vlbABC;
+                return vResultado;
             }
             catch (FaultException expFault)
             {
@@ -120,12 +120,12 @@ namespace KNmMhoprBD
                 // is, without COMException wrapping, because sibling catch clauses do not cover
                 // it.
                 InicializaServer();
-                vlbABC = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (vlbABC == null)
+                vResultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (vResultado == null)
                 {
                     return DBNull.Value;
                 }
-                return vlbABC;
+                return vResultado;
             }
             catch (TimeoutException expTime)
             {
@@ -163,16 +163,16 @@ namespace KNmMhoprBD
             {
                 vArrParams = new object[1] { Params };
             }
-            object vlbABC;
+            object vResultado;
 
             try
             {
                 
-                vlbABC = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref vArrParams, ref OwnerData);
+                vResultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref vArrParams, ref OwnerData);
                 // Params is reset to "" after every successful call, so parameters returned by the
                 // server never reach the caller.
                 Params = "";
-                return vlbABC;
+                return vResultado;
             }
             catch (FaultException expFault)
             {
@@ -181,16 +181,16 @@ namespace KNmMhoprBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                vlbABC = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref vArrParams, ref OwnerData);
+                vResultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref vArrParams, ref OwnerData);
                 Params = "";
-                return vlbABC;
+                return vResultado;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                vlbABC = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref vArrParams, ref OwnerData);
+                vResultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref vArrParams, ref OwnerData);
                 Params = "";
-                return vlbABC;
+                return vResultado;
             }
             catch (Exception exp)
             {
