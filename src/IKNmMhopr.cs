@@ -10,7 +10,7 @@ namespace KNmMhoprBD
     [System.Runtime.InteropServices.Guid("EC58A4E6-DC51-4D9D-9D08-A457C93FA1BA")]
     public interface IKNmMhopr
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStServicio);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 

@@ -33,11 +33,11 @@ namespace KNmMhoprBD
         private object g_data_out;
         private string g_Txterror;
         /// <summary>
-        /// valueA and valueB are kept so InicializaServer can rebuild the channel with the same
-        /// arguments.
+        /// pStServidor and pStServicio are kept so InicializaServer can rebuild the channel with the
+        /// same arguments.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_stServidor;
+        private string g_stServicio;
 
         /// <summary>
         /// Text appended to the type name in timeout and communication errors, in place of the
@@ -59,7 +59,7 @@ namespace KNmMhoprBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_stServidor, g_stServicio);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -72,15 +72,15 @@ namespace KNmMhoprBD
         /// <summary>
         /// Must be called before any other member, since every call goes through `com`.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStServicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_stServidor = pStServidor;
+            g_stServicio = pStServicio;
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<ServiceReference.IAppServerWcf>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IAppServerWcf>(pStServidor, pStServicio).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)

@@ -13,14 +13,14 @@ namespace KactusDiscovery
         /// </summary>
         public T Channel { get; private set; }
 
-        /// <param name="valueA">host:port of the application server.</param>
-        /// <param name="valueB">Name the service listens under.</param>
-        public ServiceWrapper(string valueA, string valueB)
+        /// <param name="pStServidor">host:port of the application server.</param>
+        /// <param name="pStServicio">Name the service listens under.</param>
+        public ServiceWrapper(string pStServidor, string pStServicio)
         {
             NetTcpBinding enlace = new NetTcpBinding(SecurityMode.None);
             enlace.MaxReceivedMessageSize = int.MaxValue;
             enlace.ReaderQuotas = XmlDictionaryReaderQuotas.Max;
-            EndpointAddress direccion = new EndpointAddress("net.tcp://" + valueA + "/" + valueB);
+            EndpointAddress direccion = new EndpointAddress("net.tcp://" + pStServidor + "/" + pStServicio);
             Channel = new ChannelFactory<T>(enlace, direccion).CreateChannel();
         }
     }
