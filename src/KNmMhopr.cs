@@ -607,8 +607,7 @@ namespace KNmMhoprBD
         /// <summary>
         /// Same retry pattern as AS_ApplyUpdates: one reconnect, log in again and retry after a
         /// communication error; a timeout is reported with Message, since the server may already
-        /// have run the SQL. The A variables keep the retry path separate. An error from the retry
-        /// propagates without COMException wrapping.
+        /// have run the SQL. An error from the retry propagates without COMException wrapping.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -617,14 +616,10 @@ namespace KNmMhoprBD
             object[] vArrDataOUT;
             int retorno;
 
-            object[] vArrDataINA;
-            object[] vArrDataOUTA;
-            int retornoA;
-
             try
             {
                 vArrDataIN = (object[])pDataIN;
-                retorno = com.EjecutarSQL(vArrDataIN, out vArrDataOUT, out pStError); ;
+                retorno = com.EjecutarSQL(vArrDataIN, out vArrDataOUT, out pStError);
                 pDataOUT = vArrDataOUT;
                 return retorno;
 
@@ -637,10 +632,10 @@ namespace KNmMhoprBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                vArrDataINA = (object[])pDataIN;
-                retornoA = com.EjecutarSQL(vArrDataINA, out vArrDataOUTA, out pStError);
-                pDataOUT = vArrDataOUTA;
-                return retornoA;
+                vArrDataIN = (object[])pDataIN;
+                retorno = com.EjecutarSQL(vArrDataIN, out vArrDataOUT, out pStError);
+                pDataOUT = vArrDataOUT;
+                return retorno;
 
             }
             catch (TimeoutException expTime)
