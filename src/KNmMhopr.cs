@@ -155,7 +155,7 @@ namespace KNmMhoprBD
             }
 
             object[] vArrParams;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 vArrParams = (object[])Params;
             }
