@@ -552,8 +552,7 @@ namespace KNmMhoprBD
             try
             {
                 object[] vArrdatIN = (object[]) pDataIN;
-                int liValor = com.GenerarRMT(vArrdatIN);
-                return liValor;
+                return com.GenerarRMT(vArrdatIN);
             }
             catch (FaultException expFault)
             {
