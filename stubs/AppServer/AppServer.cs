@@ -97,9 +97,9 @@ namespace AppServer
             return flujo.ToArray();
         }
 
-        private static string Tabla(string pStProveedor)
+        private static string Identificador(string pStNombre)
         {
-            return "\"" + pStProveedor.Replace("\"", "\"\"") + "\"";
+            return "\"" + pStNombre.Replace("\"", "\"\"") + "\"";
         }
 
         /// <summary>
@@ -211,7 +211,7 @@ namespace AppServer
         {
             Sesion();
             List<string> listColumnas = new List<string>();
-            foreach (DataColumn columna in Consultar("SELECT * FROM " + Tabla(ProviderName) + " LIMIT 0").Columns)
+            foreach (DataColumn columna in Consultar("SELECT * FROM " + Identificador(ProviderName) + " LIMIT 0").Columns)
             {
                 listColumnas.Add(columna.ColumnName);
             }
@@ -225,7 +225,7 @@ namespace AppServer
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
         {
             Sesion();
-            string stSQL = CommandText == "" ? "SELECT * FROM " + Tabla(ProviderName) : CommandText;
+            string stSQL = CommandText == "" ? "SELECT * FROM " + Identificador(ProviderName) : CommandText;
             object[] vArrValores = Params.Length == 1 && "".Equals(Params[0]) ? new object[0] : Params;
             DataTable tabla = Consultar(stSQL, vArrValores);
             while (Count >= 0 && tabla.Rows.Count > Count)
@@ -239,7 +239,7 @@ namespace AppServer
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
             Sesion();
-            return Paquete(Consultar("SELECT * FROM " + Tabla(ProviderName) + " WHERE rowid = @p1", Row));
+            return Paquete(Consultar("SELECT * FROM " + Identificador(ProviderName) + " WHERE rowid = @p1", Row));
         }
 
         public object AS_DataRequest(string ProviderName, object[] Data)
@@ -261,10 +261,10 @@ namespace AppServer
             List<string> listParametros = new List<string>();
             foreach (DataColumn columna in delta.Columns)
             {
-                listColumnas.Add(Tabla(columna.ColumnName));
+                listColumnas.Add(Identificador(columna.ColumnName));
                 listParametros.Add("@p" + (listParametros.Count + 1));
             }
-            string stSQL = "INSERT INTO " + Tabla(ProviderName) + " (" + string.Join(", ", listColumnas) + ") VALUES (" + string.Join(", ", listParametros) + ")";
+            string stSQL = "INSERT INTO " + Identificador(ProviderName) + " (" + string.Join(", ", listColumnas) + ") VALUES (" + string.Join(", ", listParametros) + ")";
             List<string> listErrores = new List<string>();
             foreach (DataRow fila in delta.Rows)
             {
